@@ -128,14 +128,14 @@ public static class TranslationCSVExporter
             foreach (var row in lines)
             {
                 var rowText = row;
-                if (string.IsNullOrEmpty(rowText))
-                {
-                    continue;
-                }
-
                 if (rowText.Contains("\r"))
                 {
                     rowText = rowText.Replace("\r", string.Empty);
+                }
+
+                if (string.IsNullOrEmpty(rowText))
+                {
+                    continue;
                 }
 
                 string key;
