@@ -16,7 +16,7 @@ public class TranslationCSVExporterTests
             Directory.Delete(languages, true);
         }
         Directory.CreateDirectory(languages);
-        File.WriteAllText(Path.Combine(languages, "English.json"), "{\"hello\":\"Hello, traveller\",\"quote\":\"Say \\\"yes\\\" now\",\"lines\":\"One\\nTwo\"}");
+        File.WriteAllText(Path.Combine(languages, "English.json"), "{\"hello\":\"Hello, traveller\",\"quote\":\"Say \\\"yes\\\" now\",\"two\":\"Say \\\"a\\\" and \\\"b\\\" now\",\"lines\":\"One\\nTwo\"}");
         File.WriteAllText(Path.Combine(languages, "German.json"), "{\"hello\":\"Hallo\",\"bye\":\"Tschüss\"}");
         File.WriteAllText(Path.Combine(languages, "Broken.json"), "null");
 
@@ -27,7 +27,7 @@ public class TranslationCSVExporterTests
         context.WaitForOperations();
         SynchronizationContext.SetSynchronizationContext(previous);
 
-        Assert.Equal(new[] { "hello,\"Hello, traveller\"", "quote,Say \"\"yes\"\" now", "lines,One\\nTwo" }, File.ReadAllLines(Path.Combine(languages, "English.csv")));
+        Assert.Equal(new[] { "hello,\"Hello, traveller\"", "quote,Say \"\"yes\"\" now", "two,Say \"\"a\"\" and \"\"b\"\" now", "lines,One\\nTwo" }, File.ReadAllLines(Path.Combine(languages, "English.csv")));
         Assert.Equal(new[] { "hello,Hallo", "bye,Tschüss" }, File.ReadAllLines(Path.Combine(languages, "German.csv")));
         Assert.False(File.Exists(Path.Combine(languages, "Broken.csv")));
     }
@@ -42,6 +42,12 @@ public class TranslationCSVExporterTests
             { "comma,key", "one, two" },
             { "quotes", "Say \"hi\" now" },
             { "quoted", "\"Quoted\"" },
+            { "quoted words", "\"a\" and \"b\"" },
+            { "inch", "Size 5\" screen" },
+            { "comma then quote", "Hello, \"friend\" here" },
+            { "quote then comma", "\"Hi\", she said" },
+            { "comma,quote and newline", "x \"y\", z\r\nend" },
+            { "comma,empty", "" },
             { "newline", "One\nTwo" },
             { "windows", "One\r\nTwo" },
         };

@@ -86,6 +86,10 @@ public static class TranslationCSVExporter
                     {
                         result += TripleQuote;
                     }
+                    else if (index != 1)
+                    {
+                        result += DoubleQuote;
+                    }
                     result += part;
                 }
             }
@@ -94,9 +98,9 @@ public static class TranslationCSVExporter
                 for (int index = 0; index < splitted.Length; index++)
                 {
                     var part = splitted[index];
-                    if (index != 0 && index != splitted.Length - 1)
+                    if (index != 0)
                     {
-                        result = result + DoubleQuote + part + DoubleQuote;                            
+                        result = result + DoubleQuote + part;                            
                     }
                     else
                     {
@@ -142,14 +146,14 @@ public static class TranslationCSVExporter
                 string translation;
                 if (rowText[0] == '\"')
                 {
-                    var brokenInTwo = rowText.Split(new[] { "\"," }, StringSplitOptions.RemoveEmptyEntries);
+                    var brokenInTwo = rowText.Split(new[] { "\"," }, 2, StringSplitOptions.None);
 
                     key = brokenInTwo[0].Remove(0, 1);
                     translation = brokenInTwo[1];
-                    if (translation[0] == '\"' && translation[translation.Length - 1] == '\"' && translation[1] != '\"')
+                    if (translation.Length > 0 && translation[0] == '\"' && translation[translation.Length - 1] == '\"' && translation[1] != '\"')
                     {
                         // usually a translation inside quote ("something") is moved to be within two quotes ("""something""")
-                        translation = translation.Remove(translation.Length-1).Remove(0,1);
+                        translation = RevertTranslation(translation.Remove(translation.Length-1).Remove(0,1));
                         if (translation.Contains("\\n"))
                         {
                             translation = translation.Replace("\\n", "\n");
@@ -162,7 +166,7 @@ public static class TranslationCSVExporter
                 }
                 else if (rowText.Contains(",\"") || rowText.Contains(", \""))
                 {
-                    var brokenInTwo = rowText.Split(new[] { ",\"", ", \"" }, StringSplitOptions.None);
+                    var brokenInTwo = rowText.Split(new[] { ",\"", ", \"" }, 2, StringSplitOptions.None);
 
                     key = brokenInTwo[0];
                     translation = RevertTranslation(brokenInTwo[1]);
@@ -203,7 +207,7 @@ public static class TranslationCSVExporter
         {
             translation = translation.Replace("\\r", "\r");
         }
-        if (translation[translation.Length - 1] == '"' && translation[0] != '"')
+        if (translation[translation.Length - 1] == '"' && !translation.EndsWith(DoubleQuote))
         {
             translation = translation.Remove(translation.Length - 1);
         }
