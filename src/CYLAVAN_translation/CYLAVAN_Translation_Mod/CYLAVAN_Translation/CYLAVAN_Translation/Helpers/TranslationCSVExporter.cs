@@ -9,7 +9,7 @@ public static class TranslationCSVExporter
 {
     private static readonly string DoubleQuote = "\"\"";
     private static readonly string TripleQuote = "\"\"\"";
-    private static readonly string[] Separators = new string[] {"\""};
+    private static readonly string[] Separators = new string[] {Quote};
     private const string Quote = "\"";
     public static readonly string LOC_PATH = Application.streamingAssetsPath + "/Languages";
 
